@@ -86,20 +86,30 @@ namespace SuperProInterface
 
         public ushort RNBOsproRead(ushort address, ref ushort data)
         {
-            if (!initialized)
-                return NOT_INITIALIZED;
+            ushort status = CheckCell(address);
 
-            if (unit == null)
-                return UNIT_NOT_FOUND;
+            if (status == SP_SUCCESS)
+                data = unit[address];
 
-            if (address >= CELLS)
-                return INVALID_ADDRESS;
-
-            data = unit[address];
-            return SP_SUCCESS;
+            return status;
         }
 
         public ushort RNBOsproWrite(ushort writePassword, ushort address, ref ushort data, ref byte ack)
+        {
+            ushort status = CheckCell(address);
+
+            if (status == SP_SUCCESS && writePassword != keyWritePassword)
+                status = ACCESS_DENIED;
+
+            if (status == SP_SUCCESS)
+                unit[address] = data;
+
+            return status;
+        }
+
+        // A cell is reachable once the session is initialised, a key is found and the address
+        // is one of its cells.
+        private ushort CheckCell(ushort address)
         {
             if (!initialized)
                 return NOT_INITIALIZED;
@@ -107,14 +117,7 @@ namespace SuperProInterface
             if (unit == null)
                 return UNIT_NOT_FOUND;
 
-            if (address >= CELLS)
-                return INVALID_ADDRESS;
-
-            if (writePassword != keyWritePassword)
-                return ACCESS_DENIED;
-
-            unit[address] = data;
-            return SP_SUCCESS;
+            return address < CELLS ? SP_SUCCESS : INVALID_ADDRESS;
         }
 
         public ushort RNBOsproReleaseLicense(ushort limit, ref ushort lastToday)
